@@ -97,4 +97,24 @@ public class SplitterTests : BunitContext
         Assert.Equal([0, 1], _collapsed);
         Assert.Equal(["0%", "100%", "40.00%"], _sizes);
     }
+
+    [Fact]
+    public async Task Drag_StartsInJsUpdatesSizeEndsCollapseAndDisposes()
+    {
+        var cut = RenderSplitter(p => p.Add(s => s.Orientation, Orientation.Vertical).Add(s => s.Collapsible, true).Add(s => s.Min1, "10px").Add(s => s.Max2, "70%"));
+        _module.VerifyInvoke("initSplitter");
+        Bar(cut).DoubleClick();
+        Bar(cut).PointerDown(new PointerEventArgs { ClientY = 120 });
+        Assert.Equal([120.0, false, "10px", null, null, "70%"], _module.VerifyInvoke("startResize").Arguments.Skip(1));
+        Assert.Contains("splitter-bar-dragging", Bar(cut).ClassName);
+
+        await cut.InvokeAsync(() => cut.Instance.UpdateSize(42.5));
+        Assert.StartsWith("height: 42.50%;", Style(cut, ".splitter-panel-first"));
+        Assert.Equal(["0%", "42.50%"], _sizes);
+        await cut.InvokeAsync(cut.Instance.EndDrag);
+        Assert.DoesNotContain("splitter-bar-dragging", Bar(cut).ClassName);
+
+        await DisposeComponentsAsync();
+        _module.VerifyInvoke("disposeSplitter");
+    }
 }
