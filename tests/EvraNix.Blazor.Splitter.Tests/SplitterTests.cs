@@ -1,3 +1,4 @@
+using System.Globalization;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components.Web;
@@ -64,6 +65,23 @@ public class SplitterTests : BunitContext
         Bar(cut).KeyDown(new KeyboardEventArgs { Key = "ArrowRight" });
         Assert.Equal(["100.00%"], _sizes);
         Assert.StartsWith("width: 100.00%;", Style(cut, ".splitter-panel-first"));
+    }
+
+    [Fact]
+    public void SizeChanged_UsesTheInvariantDecimalPointUnderAnyCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var cut = RenderSplitter(p => p.Add(s => s.Size, "41.5%"));
+            Bar(cut).KeyDown(new KeyboardEventArgs { Key = "ArrowRight" });
+            Assert.Equal(["42.50%"], _sizes);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

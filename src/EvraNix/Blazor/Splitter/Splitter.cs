@@ -204,9 +204,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
             _isCollapsed = false;
             _collapsedPanel = -1;
         }
-        // The value passed here is formatted with the current culture, unlike the invariant
-        // formatting used for the style.
-        await SizeChanged.InvokeAsync($"{_currentSizePercent:F2}%");
+        await SizeChanged.InvokeAsync(string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
         StateHasChanged();
     }
 
@@ -240,7 +238,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
             _collapsedPanel = 0;
             await OnCollapse.InvokeAsync(0);
         }
-        await SizeChanged.InvokeAsync(_isCollapsed ? "0%" : $"{_currentSizePercent:F2}%");
+        await SizeChanged.InvokeAsync(_isCollapsed ? "0%" : string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
     }
 
     private async Task ToggleCollapse(int panel)
@@ -265,7 +263,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
         }
         // Reports 0% when the first panel is hidden and 100% when the second is, matching the
         // share left to the first panel.
-        await SizeChanged.InvokeAsync(_isCollapsed ? (panel == 0 ? "0%" : "100%") : $"{_currentSizePercent:F2}%");
+        await SizeChanged.InvokeAsync(_isCollapsed ? (panel == 0 ? "0%" : "100%") : string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
     }
 
     private async Task OnBarKeyDown(KeyboardEventArgs e)
@@ -295,7 +293,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
         if (Math.Abs(newSize - _currentSizePercent) > 0.001)
         {
             _currentSizePercent = newSize;
-            await SizeChanged.InvokeAsync($"{_currentSizePercent:F2}%");
+            await SizeChanged.InvokeAsync(string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
         }
     }
 
