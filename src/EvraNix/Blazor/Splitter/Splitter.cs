@@ -83,6 +83,10 @@ public class Splitter : ComponentBase, IAsyncDisposable
         }
     }
 
+    // Invariant culture keeps the decimal point a dot, so 33.5 renders as "33.50%" rather than
+    // "33,50%", which CSS and ParseSizeToPercent would reject.
+    private string SizeText => string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%");
+
     private string FirstPanelStyle
     {
         get
@@ -101,9 +105,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
                     : $"flex: 1; min-height: {Min1 ?? "0"}; overflow: auto;";
             }
 
-            // Invariant culture keeps the decimal point a dot, so 33.5 renders as "33.50%" rather
-            // than "33,50%", which CSS would reject.
-            var sizeValue = string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%");
+            var sizeValue = SizeText;
             if (Orientation == Orientation.Horizontal)
             {
                 var style = $"width: {sizeValue}; flex-shrink: 0; overflow: auto;";
@@ -204,7 +206,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
             _isCollapsed = false;
             _collapsedPanel = -1;
         }
-        await SizeChanged.InvokeAsync(string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
+        await SizeChanged.InvokeAsync(SizeText);
         StateHasChanged();
     }
 
@@ -238,7 +240,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
             _collapsedPanel = 0;
             await OnCollapse.InvokeAsync(0);
         }
-        await SizeChanged.InvokeAsync(_isCollapsed ? "0%" : string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
+        await SizeChanged.InvokeAsync(_isCollapsed ? "0%" : SizeText);
     }
 
     private async Task ToggleCollapse(int panel)
@@ -263,7 +265,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
         }
         // Reports 0% when the first panel is hidden and 100% when the second is, matching the
         // share left to the first panel.
-        await SizeChanged.InvokeAsync(_isCollapsed ? (panel == 0 ? "0%" : "100%") : string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
+        await SizeChanged.InvokeAsync(_isCollapsed ? (panel == 0 ? "0%" : "100%") : SizeText);
     }
 
     private async Task OnBarKeyDown(KeyboardEventArgs e)
@@ -293,7 +295,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
         if (Math.Abs(newSize - _currentSizePercent) > 0.001)
         {
             _currentSizePercent = newSize;
-            await SizeChanged.InvokeAsync(string.Create(CultureInfo.InvariantCulture, $"{_currentSizePercent:F2}%"));
+            await SizeChanged.InvokeAsync(SizeText);
         }
     }
 
