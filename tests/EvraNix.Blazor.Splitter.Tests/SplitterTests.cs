@@ -111,6 +111,7 @@ public class SplitterTests : BunitContext
         Assert.Equal("flex: 1; min-width: 0; overflow: auto;", Style(cut, ".splitter-panel-first"));
         Assert.Equal("width: 0; overflow: hidden;", Style(cut, ".splitter-panel-second"));
         Button(cut, 1).Click();
+        Assert.Throws<MissingEventHandlerException>(() => Button(cut, 0).DoubleClick()); // stopped before the bar
         Assert.StartsWith("width: 40.00%;", Style(cut, ".splitter-panel-first"));
         Assert.Equal([0, 1], _collapsed);
         Assert.Equal(["0%", "100%", "40.00%"], _sizes);

@@ -348,49 +348,51 @@ public class Splitter : ComponentBase, IAsyncDisposable
             builder.OpenElement(18, "div");
             builder.AddAttribute(19, "class", "splitter-bar-collapse-button");
             builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ToggleCollapse(0)));
-            // Stopping propagation keeps a button click or press from also starting a drag or
+            // Stopping propagation keeps a button click, press or double-click from also starting a drag or
             // reaching the bar's handlers.
             builder.AddEventStopPropagationAttribute(21, "onclick", true);
             builder.AddEventStopPropagationAttribute(22, "onpointerdown", true);
+            builder.AddEventStopPropagationAttribute(23, "ondblclick", true);
             if (horizontal)
             {
-                builder.OpenElement(23, "span");
-                builder.AddContent(24, _isCollapsed && _collapsedPanel == 0 ? "▶" : "◀");
+                builder.OpenElement(24, "span");
+                builder.AddContent(25, _isCollapsed && _collapsedPanel == 0 ? "▶" : "◀");
                 builder.CloseElement();
             }
             else
             {
-                builder.OpenElement(25, "span");
-                builder.AddContent(26, _isCollapsed && _collapsedPanel == 0 ? "▼" : "▲");
+                builder.OpenElement(26, "span");
+                builder.AddContent(27, _isCollapsed && _collapsedPanel == 0 ? "▼" : "▲");
                 builder.CloseElement();
             }
             builder.CloseElement();
 
-            builder.OpenElement(27, "div");
-            builder.AddAttribute(28, "class", "splitter-bar-collapse-button");
-            builder.AddAttribute(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ToggleCollapse(1)));
-            builder.AddEventStopPropagationAttribute(30, "onclick", true);
-            builder.AddEventStopPropagationAttribute(31, "onpointerdown", true);
+            builder.OpenElement(28, "div");
+            builder.AddAttribute(29, "class", "splitter-bar-collapse-button");
+            builder.AddAttribute(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ToggleCollapse(1)));
+            builder.AddEventStopPropagationAttribute(31, "onclick", true);
+            builder.AddEventStopPropagationAttribute(32, "onpointerdown", true);
+            builder.AddEventStopPropagationAttribute(33, "ondblclick", true);
             if (horizontal)
             {
-                builder.OpenElement(32, "span");
-                builder.AddContent(33, _isCollapsed && _collapsedPanel == 1 ? "◀" : "▶");
+                builder.OpenElement(34, "span");
+                builder.AddContent(35, _isCollapsed && _collapsedPanel == 1 ? "◀" : "▶");
                 builder.CloseElement();
             }
             else
             {
-                builder.OpenElement(34, "span");
-                builder.AddContent(35, _isCollapsed && _collapsedPanel == 1 ? "▲" : "▼");
+                builder.OpenElement(36, "span");
+                builder.AddContent(37, _isCollapsed && _collapsedPanel == 1 ? "▲" : "▼");
                 builder.CloseElement();
             }
             builder.CloseElement();
         }
         builder.CloseElement();
 
-        builder.OpenElement(36, "div");
-        builder.AddAttribute(37, "class", "splitter-panel splitter-panel-second");
-        builder.AddAttribute(38, "style", SecondPanelStyle);
-        builder.AddContent(39, SecondPanel);
+        builder.OpenElement(38, "div");
+        builder.AddAttribute(39, "class", "splitter-panel splitter-panel-second");
+        builder.AddAttribute(40, "style", SecondPanelStyle);
+        builder.AddContent(41, SecondPanel);
         builder.CloseElement();
 
         builder.CloseElement();
