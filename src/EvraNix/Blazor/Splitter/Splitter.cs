@@ -338,7 +338,7 @@ public class Splitter : ComponentBase, IAsyncDisposable
         // opposite of the layout.
         builder.AddAttribute(13, "aria-orientation", horizontal ? "vertical" : "horizontal");
         // aria-valuenow is the first panel's share in percent, from 0 to 100.
-        builder.AddAttribute(14, "aria-valuenow", (object)_currentSizePercent);
+        builder.AddAttribute(14, "aria-valuenow", _currentSizePercent);
         builder.AddAttribute(15, "onpointerdown", EventCallback.Factory.Create<PointerEventArgs>(this, OnBarPointerDown));
         builder.AddAttribute(16, "ondblclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnBarDoubleClick));
         builder.AddAttribute(17, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnBarKeyDown));
