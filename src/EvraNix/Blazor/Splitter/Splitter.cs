@@ -105,17 +105,16 @@ public class Splitter : ComponentBase, IAsyncDisposable
                     : $"flex: 1; min-height: {Min1 ?? "0"}; overflow: auto;";
             }
 
-            var sizeValue = SizeText;
             if (Orientation == Orientation.Horizontal)
             {
-                var style = $"width: {sizeValue}; flex-shrink: 0; overflow: auto;";
+                var style = $"width: {SizeText}; flex-shrink: 0; overflow: auto;";
                 if (Min1 != null) style += $" min-width: {Min1};";
                 if (Max1 != null) style += $" max-width: {Max1};";
                 return style;
             }
             else
             {
-                var style = $"height: {sizeValue}; flex-shrink: 0; overflow: auto;";
+                var style = $"height: {SizeText}; flex-shrink: 0; overflow: auto;";
                 if (Min1 != null) style += $" min-height: {Min1};";
                 if (Max1 != null) style += $" max-height: {Max1};";
                 return style;
